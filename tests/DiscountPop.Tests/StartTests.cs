@@ -1,0 +1,29 @@
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace DiscountPop.Tests
+{
+	public class StartTests
+	{
+		[Fact]
+		public void UnreachableCampaignDatabaseExitsOneWithItsMessage()
+		{
+			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			int port = ((IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			Tool t = Tool.Run("/campconn:\"Data Source=127.0.0.1," + port + ";User ID=sa;Password=x;Connect Timeout=3\"");
+			Assert.Equal(1, t.ExitCode);
+			Assert.Contains("Can't connect to Campaign database.", t.Error);
+		}
+
+		[Fact]
+		public void UnknownOptionExitsTwoWithUsage()
+		{
+			Tool t = Tool.Run("/customers:1 /colour:red");
+			Assert.Equal(2, t.ExitCode);
+			Assert.StartsWith("usage: DiscountPop [/campconn:CONN]", t.Error);
+		}
+	}
+}
