@@ -1,0 +1,64 @@
+/*
+ * Starts the SQL Server stand-in (stubs/sqlserver.py) on a free port with a fresh database file,
+ * and stops it at the end. Rows are read back and set up through SqlClient, as any client does.
+ */
+using System;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+
+namespace DiscountPop.Tests
+{
+	public class StandIn : IDisposable
+	{
+		public string ConnStr;
+		Process server;
+		string dbFile = Path.GetTempFileName();
+
+		public StandIn()
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "stubs/sqlserver.py")))
+				dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			int port = ((IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			ProcessStartInfo info = new ProcessStartInfo("python3",
+				"\"" + Path.Combine(dir, "stubs/sqlserver.py") + "\" --port " + port + " --db \"" + dbFile + "\"");
+			info.UseShellExecute = false;
+			info.RedirectStandardOutput = true;
+			server = Process.Start(info);
+			server.StandardOutput.ReadLine();
+			ConnStr = "Data Source=127.0.0.1," + port + ";User ID=sa;Password=x;Initial Catalog=Retail_commerce";
+		}
+
+		public object Scalar(string sql)
+		{
+			using (SqlConnection c = new SqlConnection(ConnStr))
+			{
+				c.Open();
+				return new SqlCommand(sql, c).ExecuteScalar();
+			}
+		}
+
+		public int Count(string sql)
+		{
+			return Convert.ToInt32(Scalar("select count(*) from " + sql));
+		}
+
+		public void Exec(string sql)
+		{
+			Scalar(sql);
+		}
+
+		public void Dispose()
+		{
+			server.Kill();
+			server.WaitForExit();
+			File.Delete(dbFile);
+		}
+	}
+}
