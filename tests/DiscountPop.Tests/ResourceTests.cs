@@ -11,9 +11,6 @@ namespace DiscountPop.Tests
 	public class ResourceTests : IClassFixture<StandIn>
 	{
 		StandIn db;
-		static string[] tables = { "target", "page_group_xref", "page_group", "target_group_xref", "target_group",
-			"order_discount_misc", "order_discount_expression", "order_discount", "ad_item", "campaign_item",
-			"creative_property_value", "creative", "campaign", "customer" };
 
 		public ResourceTests(StandIn standIn)
 		{
@@ -24,10 +21,10 @@ namespace DiscountPop.Tests
 		[Fact]
 		public void CleanupEmptiesEveryCampaignTable()
 		{
-			foreach (string table in tables)
+			foreach (string table in StandIn.Tables)
 				db.Exec("insert into " + table + " default values");
 			MSCampDBResource.GetInstance().CleanupCampaignDatabase();
-			foreach (string table in tables)
+			foreach (string table in StandIn.Tables)
 				Assert.Equal(0, db.Count(table));
 		}
 

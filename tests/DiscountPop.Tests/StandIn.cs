@@ -35,6 +35,19 @@ namespace DiscountPop.Tests
 			ConnStr = "Data Source=127.0.0.1," + port + ";User ID=sa;Password=x;Initial Catalog=Retail_commerce";
 		}
 
+		public static string[] Tables = { "target", "page_group_xref", "page_group", "target_group_xref", "target_group",
+			"order_discount_misc", "order_discount_expression", "order_discount", "ad_item", "campaign_item",
+			"creative_property_value", "creative", "campaign", "customer" };
+
+		// empties the campaign tables and gives the expression store these rows, e.g. "(1, 'CAMPAIGNS')"
+		public void Reset(string expressions)
+		{
+			foreach (string table in Tables)
+				Exec("delete from " + table);
+			Exec("delete from ES_ExprInfo");
+			Exec("insert into ES_ExprInfo values " + expressions);
+		}
+
 		public object Scalar(string sql)
 		{
 			using (SqlConnection c = new SqlConnection(ConnStr))
