@@ -1,7 +1,7 @@
 /*
  * The status window DataGen.Run shows while it works: one line of text telling the current stage.
- * Run works on its own thread with no message loop, so setting StatusText repaints the window at
- * once.
+ * Run works on the calling thread with no message loop running, so showing the window and setting
+ * StatusText repaint it at once.
  */
 namespace DiscountPop {
 	using System;
@@ -31,7 +31,6 @@ namespace DiscountPop {
 		/// Shows the new text and repaints straight away.
 		/// </summary>
 		internal String StatusText {
-			get { return statusLabel.Text; }
 			set {
 				statusLabel.Text = value;
 				Repaint();
