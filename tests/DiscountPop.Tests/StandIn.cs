@@ -22,10 +22,7 @@ namespace DiscountPop.Tests
 			string dir = AppDomain.CurrentDomain.BaseDirectory;
 			while (!File.Exists(Path.Combine(dir, "stubs/sqlserver.py")))
 				dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-			l.Start();
-			int port = ((IPEndPoint)l.LocalEndpoint).Port;
-			l.Stop();
+			int port = FreePort();
 			ProcessStartInfo info = new ProcessStartInfo("python3",
 				"\"" + Path.Combine(dir, "stubs/sqlserver.py") + "\" --port " + port + " --db \"" + dbFile + "\"");
 			info.UseShellExecute = false;
@@ -33,6 +30,16 @@ namespace DiscountPop.Tests
 			server = Process.Start(info);
 			server.StandardOutput.ReadLine();
 			ConnStr = "Data Source=127.0.0.1," + port + ";User ID=sa;Password=x;Initial Catalog=Retail_commerce";
+		}
+
+		// a port on 127.0.0.1 that nothing listens on
+		public static int FreePort()
+		{
+			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			int port = ((IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			return port;
 		}
 
 		public static string[] Tables = { "target", "page_group_xref", "page_group", "target_group_xref", "target_group",

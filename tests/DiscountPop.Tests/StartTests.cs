@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace DiscountPop.Tests
@@ -9,11 +7,7 @@ namespace DiscountPop.Tests
 		[Fact]
 		public void UnreachableCampaignDatabaseExitsOneWithItsMessage()
 		{
-			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-			l.Start();
-			int port = ((IPEndPoint)l.LocalEndpoint).Port;
-			l.Stop();
-			Tool t = Tool.Run("/campconn:\"Data Source=127.0.0.1," + port + ";User ID=sa;Password=x;Connect Timeout=3\"");
+			Tool t = Tool.Run("/campconn:\"Data Source=127.0.0.1," + StandIn.FreePort() + ";User ID=sa;Password=x;Connect Timeout=3\"");
 			Assert.Equal(1, t.ExitCode);
 			Assert.Contains("Can't connect to Campaign database.", t.Error);
 		}
