@@ -11,6 +11,7 @@
 namespace DiscountPop {
 	using System;
 
+	using System.Globalization;
 	using System.IO;
 	using Microsoft.CommerceServer.Test.CampGen;
 	using Microsoft.CommerceServer.Test.DiscGen;
@@ -221,10 +222,10 @@ namespace DiscountPop {
 		{
 			System.DateTime dWrap = d;
 			// An undefined date is written as today; the value comes from DateTime.ToString in the
-			// current culture and is parsed by SQL CONVERT with style 101.
+			// invariant culture, month first, as SQL CONVERT with style 101 parses it.
 			if ( d == MSCampConstants.CampDateUndefined )
 				dWrap = DateTime.Today;
-			return "CONVERT(DATETIME, '"+ dWrap.ToString() + "', 101)";
+			return "CONVERT(DATETIME, '"+ dWrap.ToString(CultureInfo.InvariantCulture) + "', 101)";
 		}
 		
 		private String Wrap( int i ) 
@@ -241,7 +242,7 @@ namespace DiscountPop {
 			// double.
 			if ( d == MSCampConstants.CampUndefined )
 				return "NULL";
-			return d.ToString();
+			return d.ToString(CultureInfo.InvariantCulture);
 		}
 		
 		private String Wrap( bool b ) {

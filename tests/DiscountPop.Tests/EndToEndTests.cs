@@ -2,6 +2,7 @@
  * Jobs 1 to 5: DiscountPop.exe run as a user runs it, against the stand-in.
  */
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -55,10 +56,18 @@ namespace DiscountPop.Tests
 		{
 			db.Reset(Expressions);
 			string file = Path.GetTempFileName();
-			Assert.Equal(0, Run(Small + " /nopop /sql:" + file).ExitCode);
+			string culture = Environment.GetEnvironmentVariable("LC_ALL");
+			Environment.SetEnvironmentVariable("LC_ALL", "de_DE.UTF-8");
+			try {
+				Assert.Equal(0, Run(Small + " /nopop /sql:" + file).ExitCode);
+			} finally {
+				Environment.SetEnvironmentVariable("LC_ALL", culture);
+			}
 			string sql = File.ReadAllText(file);
 			File.Delete(file);
 			Assert.Contains("Customers        = 2", sql);
+			Assert.DoesNotMatch(@"\d,\d", sql);
+			Assert.Contains("CONVERT(DATETIME, '" + DateTime.Today.ToString("MM/dd/yyyy ", CultureInfo.InvariantCulture), sql);
 			Assert.Contains("Discounts       = 7", sql);
 			Assert.Equal(2, Regex.Matches(sql, @"INSERT INTO \[customer\]").Count);
 			Assert.Equal(3, Regex.Matches(sql, @"INSERT INTO \[campaign\]").Count);
