@@ -271,8 +271,7 @@ namespace Microsoft.CommerceServer.Test.CampGen
 				           /* Type      */ SqlDbType.Int);
 			SqlParameter parm9 = sql.Parameters.Add (
 				           /* Name      */ "@cpv_value",
-				           /* Type      */ SqlDbType.NText,
-				           /* Length    */ 16 );
+				           /* Type      */ SqlDbType.NText);
 			System.Collections.Hashtable cpElement;
 			// Runs after both inserts and updates. The per-entry flag makes repeat saves skip
 			// properties already written. Example: after one save, adding property 5 and saving

@@ -44,8 +44,17 @@ namespace Microsoft.CommerceServer.Test.CampGen
 				throw new MSCampException ("Can't connect to Expression database. Please double check the expression database connection string.");
 			}
 			// Runs after the connection opens and outside the try, so a query failure here
-			// propagates as the SqlClient exception rather than as MSCampException.
-			GetExpressions();
+			// propagates as the SqlClient exception rather than as MSCampException, after the
+			// connection is closed, since no instance is kept to close it later.
+			try
+			{
+				GetExpressions();
+			}
+			catch (Exception)
+			{
+				m_Conn.Close();
+				throw;
+			}
 		}
 
         public void Dispose()

@@ -55,12 +55,12 @@ namespace DiscountPop.Tests
 			MSCampCreative cr = new MSCampCreative(cust, 2, 1);
 			cr.AddCPValue(11, "image.jpg");
 			cr.SaveToDatabase();
-			cr.AddCPValue(12, "default.asp");
+			cr.AddCPValue(12, "http://www.shop.example/default.asp");
 			cr.CreativeSize = 3;
 			cr.SaveToDatabase();
 			Assert.Equal(3, db.Scalar("select i_creative_size_id from creative where i_creative_id = " + cr.CreativeId));
 			Assert.Equal(2, db.Count("creative_property_value where i_creative_id = " + cr.CreativeId));
-			Assert.Equal("default.asp", db.Scalar("select text_cpv_value from creative_property_value where i_cp_id = 12 and i_creative_id = " + cr.CreativeId));
+			Assert.Equal("http://www.shop.example/default.asp", db.Scalar("select text_cpv_value from creative_property_value where i_cp_id = 12 and i_creative_id = " + cr.CreativeId));
 		}
 
 		[Fact]
