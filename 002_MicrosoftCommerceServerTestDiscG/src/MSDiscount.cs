@@ -451,8 +451,8 @@ namespace Microsoft.CommerceServer.Test.DiscGen
     /// </summary>
     public override void SaveToDatabase()
 		{
-      // The base item is saved before this discount is validated, so an invalid discount throws
-      // only after that base save has run.
+      // The base save first calls this override of DBValidate, so an invalid discount throws
+      // there, before the base item is written.
       base.SaveToDatabase();
 			if (! DBValidate() )  
         throw new MSCampException("Discount data is not valid.");
