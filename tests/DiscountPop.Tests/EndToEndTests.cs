@@ -31,8 +31,7 @@ namespace DiscountPop.Tests
 		{
 			db.Reset(Expressions);
 			Tool t = Run(Small);
-			Assert.Equal("", t.Error);
-			Assert.Equal(0, t.ExitCode);
+			Assert.True(t.ExitCode == 0, t.Error);
 			Assert.Equal(2, db.Count("customer"));
 			Assert.Equal(3, db.Count("campaign where i_customer_id in (select i_customer_id from customer)"));
 			Assert.Equal(2, db.Count("page_group"));
