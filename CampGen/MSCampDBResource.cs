@@ -108,7 +108,7 @@ namespace Microsoft.CommerceServer.Test.CampGen
 			comm.Dispose();
 		}
 
-		private int FetchMaxIntFromResult (SqlCommand m_Comm)
+		private int FetchMaxIntFromResult (SqlCommand comm)
 		{
 			int ret = 0;
 			try
@@ -116,7 +116,7 @@ namespace Microsoft.CommerceServer.Test.CampGen
 				// MAX over an empty table gives SQL NULL, which ExecuteScalar returns as DBNull.
 				// Its ToString is empty, so Int32.Parse throws and the catch turns that into 0;
 				// for example, an empty customer table makes MaxCustomerId return 0.
-				ret = Int32.Parse (m_Comm.ExecuteScalar().ToString());
+				ret = Int32.Parse (comm.ExecuteScalar().ToString());
 			}
 			catch (Exception)
 			{

@@ -84,24 +84,24 @@ namespace Microsoft.CommerceServer.Test.CampGen
 
 		private void GetExpressions()
 		{
-			SqlCommand	tmp = new SqlCommand();
-			tmp.Connection = m_Conn;
-			tmp.CommandType = CommandType.Text;
-			tmp.CommandText = "SELECT ExprID FROM ES_ExprInfo WHERE Category = 'CAMPAIGNS'";
+			SqlCommand	comm = new SqlCommand();
+			comm.Connection = m_Conn;
+			comm.CommandType = CommandType.Text;
+			comm.CommandText = "SELECT ExprID FROM ES_ExprInfo WHERE Category = 'CAMPAIGNS'";
 
-			SqlDataReader	res = tmp.ExecuteReader();
-			while (res.Read())
-				m_TargetExpressions.Add (res.GetInt32(0));
+			SqlDataReader	reader = comm.ExecuteReader();
+			while (reader.Read())
+				m_TargetExpressions.Add (reader.GetInt32(0));
 			// Closing the reader frees the connection for the second ExecuteReader on the same
 			// command; GetInt32 requires ExprID to be an int column.
-			res.Close();
+			reader.Close();
 
-			tmp.CommandText = "SELECT ExprID FROM ES_ExprInfo WHERE Category = 'CATALOG'";
-			res = tmp.ExecuteReader();
-			while (res.Read())
-				m_ProductExpressions.Add (res.GetInt32(0));
-			res.Close(); 
-			tmp.Dispose();
+			comm.CommandText = "SELECT ExprID FROM ES_ExprInfo WHERE Category = 'CATALOG'";
+			reader = comm.ExecuteReader();
+			while (reader.Read())
+				m_ProductExpressions.Add (reader.GetInt32(0));
+			reader.Close(); 
+			comm.Dispose();
 		}
 
 		private	static MSExprStoreResource _exprStore = null;

@@ -9,7 +9,7 @@ namespace Microsoft.CommerceServer.Test.DiscGen
 {
   public class MSCondition : MSCampEntity
 	{
-		private bool m_BasedOnQuautity = true;
+		private bool m_BasedOnQuantity = true;
 		private int m_QuantityAmount = MSCampConstants.CampUndefined;
 		private double m_MoneyAmount = MSCampConstants.CampUndefined;
 		private int m_CondExprId = MSCampConstants.CampUndefined;
@@ -51,8 +51,8 @@ namespace Microsoft.CommerceServer.Test.DiscGen
                         double mnyAmount,
                         int exprId)
 		{
-			m_BasedOnQuautity = basedOnQty;
-			if( m_BasedOnQuautity )
+			m_BasedOnQuantity = basedOnQty;
+			if( m_BasedOnQuantity )
 			{
         if( qtyAmount != MSCampConstants.CampUndefined )
 				  m_QuantityAmount = qtyAmount;
@@ -74,7 +74,7 @@ namespace Microsoft.CommerceServer.Test.DiscGen
     }
     public bool BasedOnQuatity
 		{
-			get{return m_BasedOnQuautity;}
+			get{return m_BasedOnQuantity;}
 		}
     public int Quatity
 		{
@@ -82,7 +82,7 @@ namespace Microsoft.CommerceServer.Test.DiscGen
 			// stored earlier.
 			get
 			{
-				if( m_BasedOnQuautity )
+				if( m_BasedOnQuantity )
 				  return m_QuantityAmount;
 				else
 					return MSCampConstants.CampUndefined;
@@ -93,8 +93,8 @@ namespace Microsoft.CommerceServer.Test.DiscGen
         if( value != MSCampConstants.CampUndefined )
 				{
           //if currently based on money
-					if( !m_BasedOnQuautity ) 
-            m_BasedOnQuautity = true;
+					if( !m_BasedOnQuantity ) 
+            m_BasedOnQuantity = true;
 					m_QuantityAmount = value;
 				}
 			}
@@ -103,7 +103,7 @@ namespace Microsoft.CommerceServer.Test.DiscGen
 		{
 			get
 			{
-				if( m_BasedOnQuautity ) 
+				if( m_BasedOnQuantity ) 
 					return MSCampConstants.CampUndefined;
 				else
 					return m_MoneyAmount;
@@ -116,8 +116,8 @@ namespace Microsoft.CommerceServer.Test.DiscGen
         if( value != MSCampConstants.CampUndefined )
 				{
 					//if currently based on Quatity
-					if( m_BasedOnQuautity ) 
-            m_BasedOnQuautity = false;
+					if( m_BasedOnQuantity ) 
+            m_BasedOnQuantity = false;
           m_MoneyAmount = value;
 				}
 			}
@@ -130,7 +130,7 @@ namespace Microsoft.CommerceServer.Test.DiscGen
     {
       get
       {
-        if( m_BasedOnQuautity &&
+        if( m_BasedOnQuantity &&
             m_QuantityAmount == 0 &&
             m_CondExprId == MSCampConstants.CampUndefined )
           return true;
@@ -141,7 +141,7 @@ namespace Microsoft.CommerceServer.Test.DiscGen
       {
         if( value )
         {
-          m_BasedOnQuautity = true;
+          m_BasedOnQuantity = true;
           m_CondExprId = MSCampConstants.CampUndefined;
           m_QuantityAmount = 0;
         }
@@ -153,7 +153,7 @@ namespace Microsoft.CommerceServer.Test.DiscGen
 		#region Other methods
     public override bool DBValidate()
     {
-      if( m_BasedOnQuautity )
+      if( m_BasedOnQuantity )
       {
         if(m_QuantityAmount == MSCampConstants.CampUndefined )
           return false;
