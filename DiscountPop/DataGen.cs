@@ -353,8 +353,8 @@ namespace DiscountPop {
 			while ( enm.MoveNext() ) {
 				// Targets maps expression id to action; both key and value go through ToString and
 				// Int32.Parse, so each must print as an integer.
-				exprId = Int32.Parse(((Object)enm.Current).ToString());
-				action = Int32.Parse(((Object)c.Targets[enm.Current]).ToString());
+				exprId = Int32.Parse(enm.Current.ToString());
+				action = Int32.Parse(c.Targets[enm.Current].ToString());
 				sw.WriteLine( "INSERT INTO [target] ([i_targroup_id], [i_target_expr_id], [i_target_action]) VALUES ({0}, {1}, {2})", cSqlId, exprId, action );
 				sw.WriteLine( "" );
 			
@@ -381,7 +381,7 @@ namespace DiscountPop {
 			IEnumerator enm = c.CPValues.Keys.GetEnumerator();
 			int cpid;
 			while ( enm.MoveNext() ) {
-				cpid = Int32.Parse(((Object)enm.Current).ToString());
+				cpid = Int32.Parse(enm.Current.ToString());
 				// The property id passes through Wrap(int), so an id equal to CampUndefined would
 				// be written as NULL.
 				sw.WriteLine( "INSERT INTO [creative_property_value] ([i_creative_id], [i_cp_id], [text_cpv_value]) VALUES ({0}, {1}, {2})", 
