@@ -1,5 +1,5 @@
 /*
- * Jobs 1 to 5: DiscountPop.exe run as a user runs it, against the stand-in.
+ * DiscountPop.exe run as a user runs it, against the stand-in.
  */
 using System;
 using System.Globalization;

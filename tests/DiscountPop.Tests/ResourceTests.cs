@@ -1,5 +1,5 @@
 /*
- * Job 8: the campaign database and expression store resources.
+ * The campaign database and expression store resources.
  */
 using System;
 using System.Collections;

@@ -1,5 +1,5 @@
 /*
- * Job 7: the rules the saves rest on: DBValidate, the order checks that throw before any database
+ * The rules the saves rest on: DBValidate, the order checks that throw before any database
  * work, MSCondition's basis and buy-anything, and the type codes of the discount's misc row.
  */
 using System;

@@ -1,5 +1,5 @@
 /*
- * Job 6: each entity saved to the campaign database, then saved again to update the same rows.
+ * Each entity saved to the campaign database, then saved again to update the same rows.
  */
 using System;
 using Microsoft.CommerceServer.Test.CampGen;
